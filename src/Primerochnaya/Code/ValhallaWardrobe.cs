@@ -1,0 +1,4 @@
+namespace Primerochnaya
+{
+    public enum Role { Mage, Tank, Damage, Archer }
+}
