@@ -121,10 +121,13 @@ namespace Primerochnaya
         [HarmonyPatch(typeof(ObjectDB), "Awake")]
         private static class ObjectDBAwake
         {
+            private static bool _recorded;
+
             [HarmonyPriority(Priority.VeryHigh)]
             private static void Prefix(ObjectDB __instance)
             {
-                if (Catalog.VanillaNames.Count > 0 || __instance.m_items == null) return;
+                if (_recorded || __instance.m_items == null) return;
+                _recorded = true;
                 foreach (var go in __instance.m_items)
                     if (go != null) Catalog.VanillaNames.Add(go.name);
             }
