@@ -19,6 +19,9 @@ namespace ValhallaWardrobe.Tests
     {
         public static readonly string ExampleWorld = Path.Combine(AppContext.BaseDirectory, "world.json");
         public readonly string Root;
+        // the mannequin's try-on state as a new process starts it (taken before any test changes it)
+        static readonly (FieldInfo f, object v)[] PreviewStart = typeof(Preview).GetFields(BindingFlags.Static | BindingFlags.NonPublic
+            | BindingFlags.Public).Where(f => !f.IsLiteral && !f.IsInitOnly).Select(f => (f, f.GetValue(null))).ToArray();
 
         public Game(string config = null, Action<JsonNode> world = null, string root = null)
         {
@@ -43,6 +46,9 @@ namespace ValhallaWardrobe.Tests
                     else if (v is IList l && !(v is Array)) l.Clear();
                     else if (!f.IsInitOnly && (v is bool || v is float || v is string)) f.SetValue(null, v is string ? string.Empty : Activator.CreateInstance(f.FieldType));
                 }
+            foreach (var (f, v) in PreviewStart) f.SetValue(null, v);
+            Array.Clear(Preview.Slots, 0, 4);
+            Array.Clear(Preview.Naked, 0, 4);
             Session.Start(worldFile);
         }
 
