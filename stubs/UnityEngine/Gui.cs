@@ -120,7 +120,8 @@ namespace UnityEngine
         public static void Box(Rect position, GUIContent content, GUIStyle style) => Record("box", string.Empty, position);
         public static void Label(Rect position, string text, GUIStyle style) => Record("label", text, position);
         public static bool Button(Rect position, GUIContent content, GUIStyle style) => Take(Record("button", string.Empty, position), position);
-        public static void DrawTexture(Rect position, Texture image) => Record("texture", image?.name, position);
+        // a camera's unnamed RenderTexture is recorded as "(preview)", so the host can aim a drag or a scroll at it
+        public static void DrawTexture(Rect position, Texture image) => Record("texture", image is RenderTexture && string.IsNullOrEmpty(image.name) ? "(preview)" : image?.name, position);
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) => DrawTexture(position, image);
         public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) => DrawTexture(position, image);
     }
