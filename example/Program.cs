@@ -43,26 +43,35 @@ namespace Wardrobe.Example
             Host.Frame();
         }
 
+        const string Usage = "commands: key K | click N | click TEXT | type N TEXT | drag N DX | scroll N DY | frames N | look | quit";
+
         /// <summary>Runs one command; returns what it prints, or null for quit.</summary>
         public static string Execute(string line)
         {
             string[] w = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
             string arg = w.Length > 1 ? line.Trim().Substring(w[0].Length).Trim() : string.Empty;
             int frames = 2;
-            switch (w[0])
+            try
             {
-                case "quit": return null;
-                case "look": return Look();
-                case "key": Host.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); break;
-                case "click":
-                    if (int.TryParse(arg, out int n)) Host.Click(n);
-                    else if (!Host.Click(arg)) return "no button \"" + arg + "\"";
-                    break;
-                case "type": Host.Type(int.Parse(w[1]), w.Length > 2 ? w[2] : string.Empty); break;
-                case "drag": Host.Drag(int.Parse(w[1]), float.Parse(w[2])); break;
-                case "scroll": Host.Scroll(int.Parse(w[1]), float.Parse(w[2])); break;
-                case "frames": frames = int.Parse(arg); break;
-                default: return "commands: key K | click N | click TEXT | type N TEXT | drag N DX | scroll N DY | frames N | look | quit";
+                switch (w[0])
+                {
+                    case "quit": return null;
+                    case "look": return Look();
+                    case "key": Host.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); break;
+                    case "click":
+                        if (int.TryParse(arg, out int n)) Host.Click(n);
+                        else if (!Host.Click(arg)) return "no button \"" + arg + "\"";
+                        break;
+                    case "type": Host.Type(int.Parse(w[1]), w.Length > 2 ? w[2] : string.Empty); break;
+                    case "drag": Host.Drag(int.Parse(w[1]), float.Parse(w[2])); break;
+                    case "scroll": Host.Scroll(int.Parse(w[1]), float.Parse(w[2])); break;
+                    case "frames": frames = int.Parse(arg); break;
+                    default: return Usage;
+                }
+            }
+            catch (Exception e) when (e is ArgumentException || e is FormatException || e is OverflowException || e is IndexOutOfRangeException)
+            {
+                return "bad command \"" + line.Trim() + "\"; " + Usage; // a misspelt key, a missing or bad number
             }
             for (int i = 0; i < frames; i++) Host.Frame();
             return Record();

@@ -724,7 +724,7 @@ namespace Primerochnaya
             _outfitName = GUILayout.TextField(_outfitName ?? string.Empty, 30, _field, GUILayout.Height(26f));
             if (GUILayout.Button(Loc.T("Сохранить", "Save"), _btn, GUILayout.Width(100f), GUILayout.Height(26f)))
             {
-                string name = string.IsNullOrEmpty(_outfitName) ? Loc.T("Образ ", "Outfit ") + (Outfits.List.Count + 1) : _outfitName;
+                string name = string.IsNullOrWhiteSpace(_outfitName) ? Loc.T("Образ ", "Outfit ") + (Outfits.List.Count + 1) : _outfitName;
                 Outfits.SaveCurrent(name);
                 _outfitIdx = Outfits.List.FindIndex(x => x.Name == name.Trim());
                 _outfitName = string.Empty;

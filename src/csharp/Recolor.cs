@@ -356,7 +356,8 @@ namespace Primerochnaya
                 OrigIcons[name] = orig;
             }
             if (orig == null) return;
-            if (preset <= 0) { sh.m_icons = (Sprite[])orig.Clone(); return; }
+            Sprite[] old = sh.m_icons;
+            if (preset <= 0) { sh.m_icons = (Sprite[])orig.Clone(); ReleaseIcons(old, orig); return; }
             try
             {
                 float hue = HueOf(d);
@@ -364,8 +365,18 @@ namespace Primerochnaya
                 for (int i = 0; i < icons.Length; i++)
                     if (icons[i] != null) icons[i] = RecolorSprite(icons[i], hue, Presets[preset], preset);
                 sh.m_icons = icons;
+                ReleaseIcons(old, orig);
             }
             catch (Exception e) { Plugin.Log.LogDebug("Recolor icon: " + e.Message); }
+        }
+
+        /// <summary>The recoloured icons an earlier call made (each has a texture
+        /// of its own) are destroyed once replaced; the originals stay.</summary>
+        static void ReleaseIcons(Sprite[] icons, Sprite[] orig)
+        {
+            if (icons == null) return;
+            foreach (Sprite s in icons)
+                if (s != null && Array.IndexOf(orig, s) < 0) { UnityEngine.Object.Destroy(s.texture); UnityEngine.Object.Destroy(s); }
         }
 
         static void Safe(Action a)

@@ -29,6 +29,16 @@ namespace ValhallaWardrobe.Tests
         }
 
         [Fact]
+        public void ABadTypedCommandIsReportedAndTheSessionGoesOn()
+        {
+            using var game = new Game();
+            foreach (string bad in new[] { "key F99", "type", "drag 5", "frames x" })
+                Assert.StartsWith("bad command \"" + bad + "\"; commands:", game.Do(bad));
+            game.Do("key F9");
+            Assert.True(game.Shows("VALHALLA WARDROBE"));
+        }
+
+        [Fact]
         public void EditedSettingsAreReadAtTheNextStartAndABadValueFallsBack()
         {
             using var game = new Game("[General]\nHotkey = F8\nLanguage = Klingon\n");

@@ -65,7 +65,7 @@ namespace Primerochnaya
         public static void SaveCurrent(string name)
         {
             EnsureLoaded();
-            var o = new Outfit { Name = string.IsNullOrEmpty(name) ? "Outfit " + (List.Count + 1) : name.Trim() };
+            var o = new Outfit { Name = string.IsNullOrWhiteSpace(name) ? "Outfit " + (List.Count + 1) : name.Trim() };
             for (int i = 0; i < 4; i++) o.Slots[i] = Code(Preview.Slots[i], Preview.Naked[i]);
             o.Right = Code(Preview.RightItem, Preview.RightEmpty);
             o.Left = Code(Preview.LeftItem, Preview.LeftEmpty);
