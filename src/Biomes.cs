@@ -128,7 +128,7 @@ namespace Primerochnaya
 
             for (int pass = 0; pass < 2; pass++)
             {
-                bool firstBack = pass == 0;
+                bool needAllKnown = pass == 0;
                 for (int round = 0; round < 12; round++)
                 {
                     bool changed = false;
@@ -146,10 +146,10 @@ namespace Primerochnaya
                         // В первом проходе рецепт получает биом, только когда известны
                         // биомы всех его ресурсов.
                         var b = MaxOf(r, 1, out bool allKnown);
-                        if (b != Heightmap.Biome.None && (allKnown || !firstBack)) { Map[prefab] = b; changed = true; }
+                        if (b != Heightmap.Biome.None && (allKnown || !needAllKnown)) { Map[prefab] = b; changed = true; }
                     }
                     if (!changed) break;
-                    if (!firstBack) firstBack = true;
+                    if (!needAllKnown) needAllKnown = true;
                 }
             }
             Plugin.Log.LogInfo("Биомы определены для " + Map.Count + " предметов");

@@ -63,10 +63,10 @@ namespace Primerochnaya
         }
         public static VisEquipment Vis { get { return _vis; } }
 
-        private static System.Reflection.FieldInfo F(string n) { return AccessTools.Field(typeof(VisEquipment), n); }
-        private static int GetI(VisEquipment v, string n)
+        private static System.Reflection.FieldInfo VisField(string n) { return AccessTools.Field(typeof(VisEquipment), n); }
+        private static int GetInt(VisEquipment v, string n)
         {
-            var f = F(n);
+            var f = VisField(n);
             return f != null ? (int)f.GetValue(v) : 0;
         }
 
@@ -307,22 +307,22 @@ namespace Primerochnaya
         {
             var v = VisRef.GetValue(p) as VisEquipment;
             if (v == null) return;
-            sHelmet = GetI(v, "m_helmetItem");
-            sChest = GetI(v, "m_chestItem");
-            sLegs = GetI(v, "m_legItem");
-            sShoulder = GetI(v, "m_shoulderItem");
-            sShoulderVar = GetI(v, "m_shoulderItemVariant");
-            sShoulderQ = GetI(v, "m_shoulderItemQuality");
-            sUtility = GetI(v, "m_utilityItem");
-            sRight = GetI(v, "m_rightItem");
-            sRightQ = GetI(v, "m_rightItemQuality");
-            sLeft = GetI(v, "m_leftItem");
-            sLeftVar = GetI(v, "m_leftItemVariant");
-            sLeftQ = GetI(v, "m_leftItemQuality");
-            sModel = GetI(v, "m_modelIndex");
-            sHair = GetI(v, "m_hairItem");
-            sBeard = GetI(v, "m_beardItem");
-            var s = F("m_skinColor"); var c = F("m_hairColor");
+            sHelmet = GetInt(v, "m_helmetItem");
+            sChest = GetInt(v, "m_chestItem");
+            sLegs = GetInt(v, "m_legItem");
+            sShoulder = GetInt(v, "m_shoulderItem");
+            sShoulderVar = GetInt(v, "m_shoulderItemVariant");
+            sShoulderQ = GetInt(v, "m_shoulderItemQuality");
+            sUtility = GetInt(v, "m_utilityItem");
+            sRight = GetInt(v, "m_rightItem");
+            sRightQ = GetInt(v, "m_rightItemQuality");
+            sLeft = GetInt(v, "m_leftItem");
+            sLeftVar = GetInt(v, "m_leftItemVariant");
+            sLeftQ = GetInt(v, "m_leftItemQuality");
+            sModel = GetInt(v, "m_modelIndex");
+            sHair = GetInt(v, "m_hairItem");
+            sBeard = GetInt(v, "m_beardItem");
+            var s = VisField("m_skinColor"); var c = VisField("m_hairColor");
             if (s != null) sSkin = (Vector3)s.GetValue(v);
             if (c != null) sHairColor = (Vector3)c.GetValue(v);
         }
