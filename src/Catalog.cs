@@ -173,7 +173,7 @@ namespace Primerochnaya
 
             // К каждой карточке — биом получения (по чертежам первого уровня).
             try { Biomes.Build(db); } catch (System.Exception e) { Plugin.Log.LogWarning("Биомы не определены: " + e); }
-            foreach (Entry e in Armor.Concat(Weapons).Concat(ArmorPieces)) e.Biome = Catalog.EntryBiome(e, 1);
+            foreach (Entry e in Armor.Concat(Weapons).Concat(ArmorPieces)) e.Biome = EntryBiome(e, 1);
             // Отдельные вещи — по алфавиту.
             ArmorPieces.Sort((a, b) => string.Compare(a.Name, b.Name, System.StringComparison.CurrentCultureIgnoreCase));
 
@@ -202,8 +202,7 @@ namespace Primerochnaya
         // Основа имени префаба без слов слота — по ней вещи без имени сета сцепляются в сет.
         private static string Stem(string prefabName)
         {
-            string s = SlotWords.Replace(prefabName, string.Empty);
-            return s.ToLowerInvariant().Trim();
+            return SlotWords.Replace(prefabName, string.Empty).ToLowerInvariant().Trim();
         }
 
         // Готовые сеты — одной карточкой; предметы сета есть и в «Вещах».

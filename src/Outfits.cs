@@ -20,9 +20,7 @@ namespace Primerochnaya
         public static readonly List<Outfit> List = new List<Outfit>();
         private static bool _loaded;
 
-        private static string FilePath { get {
-            return System.IO.Path.Combine(BepInEx.Paths.ConfigPath, "tornelia.valhallawardrobe.outfits.txt");
-        } }
+        private static string FilePath => System.IO.Path.Combine(BepInEx.Paths.ConfigPath, "tornelia.valhallawardrobe.outfits.txt");
 
         public static void EnsureLoaded()
         {

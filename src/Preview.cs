@@ -63,7 +63,7 @@ namespace Primerochnaya
         }
         public static VisEquipment Vis { get { return _vis; } }
 
-        private static System.Reflection.FieldInfo VisField(string n) { return AccessTools.Field(typeof(VisEquipment), n); }
+        private static FieldInfo VisField(string n) { return AccessTools.Field(typeof(VisEquipment), n); }
         private static int GetInt(VisEquipment v, string n)
         {
             var f = VisField(n);
@@ -381,7 +381,7 @@ namespace Primerochnaya
             try
             {
                 var f = AccessTools.Field(t, field);
-                var list = f != null ? f.GetValue(null) as System.Collections.IList : null;
+                var list = f != null ? f.GetValue(null) as IList : null;
                 if (list != null) while (list.Contains(item)) list.Remove(item);
             }
             catch { }
@@ -394,7 +394,7 @@ namespace Primerochnaya
             try
             {
                 var p = AccessTools.Property(typeof(Character), "Instances");
-                var list = p != null ? p.GetValue(null, null) as System.Collections.IList : null;
+                var list = p != null ? p.GetValue(null, null) as IList : null;
                 if (list != null) while (list.Contains(c)) list.Remove(c);
             }
             catch { }

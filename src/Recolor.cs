@@ -423,7 +423,7 @@ namespace Primerochnaya
                     Color32 c = px[i];
                     if (c.a < 128) continue;
                     float hh, s, v;
-                    Color.RGBToHSV((Color)c, out hh, out s, out v);
+                    Color.RGBToHSV(c, out hh, out s, out v);
                     if (s < .22f || v < .12f) continue;
                     bins[Mathf.Min(35, (int)(hh * 36))] += s * v;
                     baseWeight += s * v;
@@ -513,7 +513,7 @@ namespace Primerochnaya
                 if (w <= 0f) continue;
                 float nh, ns, nv;
                 Transform(h, s, v, hue, p, out nh, out ns, out nv);
-                Color32 q = (Color32)Color.HSVToRGB(nh, ns, nv);
+                Color32 q = Color.HSVToRGB(nh, ns, nv);
                 px[i] = new Color32(
                     (byte)Mathf.Lerp(c.r, q.r, w), (byte)Mathf.Lerp(c.g, q.g, w),
                     (byte)Mathf.Lerp(c.b, q.b, w), c.a);

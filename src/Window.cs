@@ -413,8 +413,7 @@ namespace Primerochnaya
                 }
 
                 // иконка
-                var ir = new Rect(r.x + 5f, r.y + 4f, 36f, 36f);
-                DrawSprite(ir, IconOf(e));
+                DrawSprite(new Rect(r.x + 5f, r.y + 4f, 36f, 36f), IconOf(e));
 
                 // подписи: название крупно, под ним строчка с биомом и модом — чтобы было видно, откуда вещь
                 GUI.Label(new Rect(r.x + 48f, r.y + 3f, r.width - 52f, 22f), e.Name, _label);
@@ -617,8 +616,7 @@ namespace Primerochnaya
             }
 
             Section(Loc.T("Перекраска", "Recolor"));
-            string ourName = e.Pieces[0].gameObject.name;
-            int cur = Recolor.Get(ourName);
+            int cur = Recolor.Get(e.Pieces[0].gameObject.name);
             bool mixed = e.Pieces.Any(x => Recolor.Get(x.gameObject.name) != cur);
             GUILayout.Label(Loc.T("Меняется основной цвет твоих вещей, остальное остаётся как было. Друзья с этим модом видят твои цвета, а ты — их.", "Replaces the main color of your items and keeps the rest. Friends with this mod see your colors, and you see theirs."), _small);
             GUILayout.Space(4);
@@ -785,8 +783,7 @@ namespace Primerochnaya
                 MaxQuality = Mathf.Max(1, items.Max(x => x.m_itemData.m_shared.m_maxQuality)),
             };
             e.Pieces.AddRange(items);
-            var mods = items.Select(x => ModResolver.Resolve(x.gameObject.name)).Distinct().ToArray();
-            e.Mod = string.Join(", ", mods);
+            e.Mod = string.Join(", ", items.Select(x => ModResolver.Resolve(x.gameObject.name)).Distinct().ToArray());
             e.Biome = Catalog.EntryBiome(e, 1);
             _outfitCache = e;
             return e;
